@@ -1,0 +1,7 @@
+// Stand-in for Rhino's plug-in base class.
+namespace Rhino.PlugIns
+{
+    public abstract class PlugIn
+    {
+    }
+}
