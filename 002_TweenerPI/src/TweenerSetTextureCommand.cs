@@ -5,7 +5,6 @@ using Rhino.Geometry;
 using Rhino.Input;
 using Rhino.Input.Custom;
 using Tweener;
-using Tweener.Atoms;
 
 namespace TweenerPI
 {

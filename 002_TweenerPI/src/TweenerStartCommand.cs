@@ -8,7 +8,6 @@ using Rhino.Geometry;
 using Rhino.Input;
 using Rhino.Input.Custom;
 using Tweener;
-using Tweener.Atoms;
 
 namespace TweenerPI
 {

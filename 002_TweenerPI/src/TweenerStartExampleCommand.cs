@@ -6,7 +6,6 @@ using Rhino.Input;
 using Rhino.Input.Custom;
 using System;
 using Tweener;
-using Tweener.Atoms;
 
 namespace TweenerPI
 {

@@ -1,7 +1,7 @@
 using System;
 using Rhino;
 using Rhino.Commands;
-using Tweener.Atoms;
+using Tweener;
 
 namespace TweenerPI
 {

@@ -65,7 +65,7 @@ namespace Rhino.DocObjects.Tables
 
 namespace Rhino
 {
-    public class RhinoDoc
+    public partial class RhinoDoc
     {
         static RhinoDoc active;
         RhinoDoc() { Objects = new DocObjects.Tables.ObjectTable(this); }

@@ -78,6 +78,19 @@ namespace Rhino.Geometry
         public override bool IsValid => Vertices.Count > 0 && Faces.Count > 0 &&
             Faces.All(f => new[] { f.A, f.B, f.C, f.D }.All(i => i >= 0 && i < Vertices.Count));
 
+        /// <summary>A grid of quads over the plane's area.</summary>
+        public static Mesh CreateFromPlane(Plane plane, Interval xInterval, Interval yInterval, int xCount, int yCount)
+        {
+            var m = new Mesh();
+            for (int j = 0; j <= yCount; j++)
+                for (int i = 0; i <= xCount; i++)
+                    m.Vertices.Add(plane.PointAt(xInterval.ParameterAt(i / (double)xCount), yInterval.ParameterAt(j / (double)yCount)));
+            for (int j = 0; j < yCount; j++)
+                for (int i = 0; i < xCount; i++)
+                    m.Faces.AddFace(j * (xCount + 1) + i, j * (xCount + 1) + i + 1, (j + 1) * (xCount + 1) + i + 1, (j + 1) * (xCount + 1) + i);
+            return m;
+        }
+
         public Mesh DuplicateMesh()
         {
             var m = new Mesh();
