@@ -19,7 +19,7 @@ namespace Rhino.Geometry
 
     public enum RegionContainment { Disjoint = 0, MutualIntersection = 1, AInsideB = 2, BInsideA = 3 }
 
-    public abstract class Curve : GeometryBase
+    public abstract partial class Curve : GeometryBase
     {
         public abstract Interval Domain { get; }
         public abstract Point3d PointAt(double t);

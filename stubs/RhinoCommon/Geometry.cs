@@ -311,14 +311,14 @@ namespace Rhino.Geometry
 
 namespace Rhino.Geometry
 {
-    public struct Sphere
+    public partial struct Sphere
     {
         public Sphere(Point3d center, double radius) { Center = center; Radius = radius; }
         public Point3d Center { get; set; }
         public double Radius { get; set; }
     }
 
-    public struct Cylinder
+    public partial struct Cylinder
     {
         public Cylinder(Circle baseCircle, double height) { BaseCircle = baseCircle; Height = height; }
         public Circle BaseCircle { get; set; }

@@ -67,7 +67,7 @@ namespace Rhino.Geometry
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
 
-    public class Mesh : GeometryBase
+    public partial class Mesh : GeometryBase
     {
         public Mesh() { }
         public MeshVertexList Vertices { get; } = new MeshVertexList();
