@@ -1,17 +1,19 @@
 #!/usr/bin/env bash
 # Starts a host example: "rhino" (the Rhino host with TweenerPI and any further plug-in
-# assemblies given after it; commands are read from stdin) or "gh1" (the Grasshopper 1 host with
-# TweenerGH). It builds what it runs, starts the licence server stand-in on a free loopback port,
+# assemblies given after it; commands are read from stdin), "gh1" (the Grasshopper 1 host with
+# TweenerGH) or "gh2" (the Grasshopper 2 host with TweenerG2). It builds what it runs, starts the licence server stand-in on a free loopback port,
 # points the licence setting at it and puts the browser stand-in on the PATH.
 set -e
 root="$(cd "$(dirname "$0")/.." && pwd)"
 host="$1"; shift
 case "$host" in
-  rhino) projects="stubs/RhinoHost 002_TweenerPI/TweenerPI.csproj"
+  rhino) projects="stubs/RhinoHost 002_TweenerPI/TweenerPI.csproj 003_TweenerG2/TweenerG2.csproj"
          run=("$root/stubs/RhinoHost/bin/Debug/net10.0/RhinoHost.dll" "$root/002_TweenerPI/bin/Debug/net10.0/TweenerPI.dll") ;;
   gh1)   projects="stubs/GrasshopperHost 001_TweenerGH/TweenerGH.csproj"
          run=("$root/stubs/GrasshopperHost/bin/Debug/net10.0/GrasshopperHost.dll" "$root/001_TweenerGH/bin/Debug/net10.0/TweenerGH.dll") ;;
-  *) echo "usage: $0 rhino|gh1 [plug-in assemblies]" >&2; exit 2 ;;
+  gh2)   projects="stubs/Grasshopper2Host 003_TweenerG2/TweenerG2.csproj"
+         run=("$root/stubs/Grasshopper2Host/bin/Debug/net10.0/Grasshopper2Host.dll" "$root/003_TweenerG2/bin/Debug/net10.0/TweenerG2.dll") ;;
+  *) echo "usage: $0 rhino|gh1|gh2 [plug-in assemblies]" >&2; exit 2 ;;
 esac
 for p in stubs/LicenseServer $projects; do dotnet build "$root/$p" -nologo -v q >/dev/null; done
 port=$(python3 -c 'import socket; s = socket.socket(); s.bind(("127.0.0.1", 0)); print(s.getsockname()[1])')

@@ -4,6 +4,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Clipper2Lib;
 
 namespace Rhino.Geometry
 {
@@ -52,9 +53,39 @@ namespace Rhino.Geometry
 
     public class BrepFaceList : List<BrepFace> { }
 
+    public enum PipeCapMode { None = 0, Flat = 1, Round = 2 }
+
     public class Brep : GeometryBase
     {
         public BrepFaceList Faces { get; } = new BrepFaceList();
+
+        /// <summary>For pipes along curves in a horizontal plane: their section in that plane, and its height.</summary>
+        PathsD section;
+        double sectionZ;
+
+        /// <summary>A pipe around a curve in a horizontal plane; its section is the curve offset by
+        /// the radius with round ends (Clipper2).</summary>
+        public static Brep[] CreatePipe(Curve rail, double radius, bool localBlending, PipeCapMode cap, bool fitRail, double absoluteTolerance, double angleToleranceRadians)
+        {
+            var path = new PathD(rail.DivideByCount(64, true).Select(t => rail.PointAt(t)).Select(p => new PointD(p.X, p.Y)));
+            var ends = rail.IsClosed ? EndType.Polygon : cap == PipeCapMode.Round ? EndType.Round : EndType.Butt;
+            return new[] { new Brep { section = Clipper.InflatePaths(new PathsD { path }, radius, JoinType.Round, ends, 2.0, 6), sectionZ = rail.PointAtStart.Z } };
+        }
+
+        public static Brep[] CreateBooleanUnion(IEnumerable<Brep> breps, double tolerance)
+        {
+            var all = breps.ToList();
+            var paths = new PathsD(all.Where(b => b.section != null).SelectMany(b => b.section));
+            return new[] { new Brep { section = Clipper.Union(paths, new PathsD(), FillRule.NonZero, 6), sectionZ = all.First().sectionZ } };
+        }
+
+        /// <summary>The closed outlines of a pipe's section, where the plane passes through it.</summary>
+        public static Curve[] CreateContourCurves(Brep brepToContour, Plane sectionPlane)
+        {
+            if (brepToContour.section == null || Math.Abs(sectionPlane.Origin.Z - brepToContour.sectionZ) > 1e-9) return new Curve[0];
+            return brepToContour.section.Select(path => (Curve)new PolylineCurve(path.Concat(new[] { path[0] })
+                .Select(p => new Point3d(p.x, p.y, brepToContour.sectionZ)))).ToArray();
+        }
         public bool IsSurface => Faces.Count == 1;
 
         public static Brep CreateFromSurface(Surface surface)

@@ -20,7 +20,7 @@ namespace RhinoHost
             var commands = new Dictionary<string, Command>(StringComparer.OrdinalIgnoreCase);
             foreach (var path in args)
             {
-                var types = Assembly.LoadFrom(Path.GetFullPath(path)).GetTypes().Where(t => !t.IsAbstract).ToList();
+                var types = TypesOf(Assembly.LoadFrom(Path.GetFullPath(path))).Where(t => !t.IsAbstract).ToList();
                 foreach (var t in types.Where(t => typeof(PlugIn).IsAssignableFrom(t)))
                 {
                     var plugIn = (PlugIn)Activator.CreateInstance(t);
@@ -47,6 +47,13 @@ namespace RhinoHost
                 else Console.WriteLine("Unknown command: " + line);
             }
             foreach (var plugIn in plugIns) plugIn.HostShutdown();
+        }
+
+        /// <summary>The types that load; those needing an absent assembly are left out.</summary>
+        static Type[] TypesOf(Assembly assembly)
+        {
+            try { return assembly.GetTypes(); }
+            catch (ReflectionTypeLoadException e) { return e.Types.Where(t => t != null).ToArray(); }
         }
     }
 }
