@@ -1,3 +1,4 @@
+using System.Runtime.CompilerServices;
 using Rhino;
 
 namespace TweenerGH.Net48;
@@ -10,9 +11,10 @@ namespace TweenerGH.Net48;
 public static class ModuleInitializer
 {
     /// <summary>
-    /// Fody ModuleInit calls this once when the assembly loads, before any other code in it runs,
-    /// so the notice appears once per load with no guard flag.
+    /// The module initializer attribute has the runtime call this once when the assembly loads,
+    /// before any other code in it runs, so the notice appears once per load with no guard flag.
     /// </summary>
+    [ModuleInitializer]
     public static void Initialize()
     {
         // Outside Rhino, touching RhinoApp throws; the bare catch swallows it so the assembly

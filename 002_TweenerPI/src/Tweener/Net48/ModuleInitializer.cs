@@ -7,6 +7,7 @@ namespace Tweener.Net48
     /// </summary>
     public static class ModuleInitializer
     {
+        [ModuleInitializer]
         public static void Initialize()
         {
             // Writing to the command line is best-effort: any exception is swallowed so that
