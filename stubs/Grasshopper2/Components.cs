@@ -42,12 +42,9 @@ namespace Grasshopper2.UI
     {
         public Nomen(string name, string info, string chapter, string section, int position = 0, Rank rank = Rank.Secondary)
         {
-            Name = name; Info = info; Chapter = chapter; Section = section;
+            Name = name;
         }
         public string Name { get; }
-        public string Info { get; }
-        public string Chapter { get; }
-        public string Section { get; }
     }
 }
 

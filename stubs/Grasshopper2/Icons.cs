@@ -111,9 +111,7 @@ namespace Grasshopper2.UI.Icon.Vector
         Edge edge;
         FillEdgeOrder order;
 
-        public Builder(int width, int height) { Width = width; Height = height; }
-        public int Width { get; }
-        public int Height { get; }
+        public Builder(int width, int height) { }
         public List<string> Shapes { get; } = new List<string>();
 
         public IDisposable WithFill(Fill f) { var old = fill; fill = f; return new Scope(() => fill = old); }

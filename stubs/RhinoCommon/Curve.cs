@@ -111,8 +111,6 @@ namespace Rhino.Geometry
     {
         readonly Polyline points;
         public PolylineCurve(IEnumerable<Point3d> points) { this.points = new Polyline(points); }
-        public int PointCount => points.Count;
-        public Point3d Point(int index) => points[index];
         public override Interval Domain => new Interval(0, Math.Max(1, points.Count - 1));
         public override Point3d PointAt(double t) => points.PointAt(t);
         internal override Polyline Sampled() => new Polyline(points);
@@ -152,7 +150,6 @@ namespace Rhino.Geometry
     public class AreaMassProperties
     {
         public double Area { get; private set; }
-        public Point3d Centroid { get; private set; }
 
         /// <summary>Area of a closed planar curve; null when the curve is open or not planar.</summary>
         public static AreaMassProperties Compute(Curve closedPlanarCurve)
@@ -164,8 +161,7 @@ namespace Rhino.Geometry
             if (twiceArea <= 0) return null;
             var plane = new Plane(pts[0], n);
             if (pts.Any(p => Math.Abs(plane.DistanceTo(p)) > 1e-6 * Math.Max(1, Math.Sqrt(twiceArea)))) return null;
-            var c = new Point3d(pts.Average(p => p.X), pts.Average(p => p.Y), pts.Average(p => p.Z));
-            return new AreaMassProperties { Area = 0.5 * twiceArea, Centroid = c };
+            return new AreaMassProperties { Area = 0.5 * twiceArea };
         }
     }
 

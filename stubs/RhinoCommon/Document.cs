@@ -89,21 +89,20 @@ namespace Rhino.Display
         internal RhinoViewport() { }
         public DisplayModeDescription DisplayMode { get; set; } = DisplayModeDescription.FindByName("Wireframe");
         public bool ConstructionGridVisible { get; set; } = true;
-        public bool IsPerspectiveProjection { get; private set; }
         public Point3d CameraLocation { get; private set; } = new Point3d(0, 0, 100);
         public Vector3d CameraDirection { get; private set; } = new Vector3d(0, 0, -1);
         public Point3d CameraTarget { get; private set; }
         public void PushViewProjection() { }
         public bool SetToPlanView(Point3d planeOrigin, Vector3d planeXaxis, Vector3d planeYaxis, bool setConstructionPlane)
         {
-            CameraTarget = planeOrigin; CameraDirection = -Vector3d.CrossProduct(planeXaxis, planeYaxis); IsPerspectiveProjection = false;
+            CameraTarget = planeOrigin; CameraDirection = -Vector3d.CrossProduct(planeXaxis, planeYaxis);
             return true;
         }
         public void SetCameraTarget(Point3d target, bool updateCameraLocation) => CameraTarget = target;
         public void SetCameraLocation(Point3d location, bool updateTargetLocation) => CameraLocation = location;
         public void SetCameraDirection(Vector3d direction, bool updateTargetLocation) => CameraDirection = direction;
         public bool ZoomBoundingBox(BoundingBox box) { CameraTarget = box.Center; return box.IsValid; }
-        public bool ChangeToPerspectiveProjection(bool symmetricFrustum, double lensLength) => IsPerspectiveProjection = true;
+        public bool ChangeToPerspectiveProjection(bool symmetricFrustum, double lensLength) => true;
     }
 
     public class DisplayModeDescription

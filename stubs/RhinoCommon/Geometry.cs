@@ -50,7 +50,6 @@ namespace Rhino.Geometry
         public bool IsValid => X != RhinoMath.UnsetValue && !double.IsNaN(X + Y + Z) && !double.IsInfinity(X + Y + Z);
         public double DistanceTo(Point3d o) => Math.Sqrt(DistanceToSquared(o));
         public double DistanceToSquared(Point3d o) => (X - o.X) * (X - o.X) + (Y - o.Y) * (Y - o.Y) + (Z - o.Z) * (Z - o.Z);
-        public void Transform(Transform x) => this = x * this;
         public static Point3d operator +(Point3d a, Vector3d b) => new Point3d(a.X + b.X, a.Y + b.Y, a.Z + b.Z);
         public static Point3d operator +(Point3d a, Point3d b) => new Point3d(a.X + b.X, a.Y + b.Y, a.Z + b.Z);
         public static Point3d operator -(Point3d a, Vector3d b) => new Point3d(a.X - b.X, a.Y - b.Y, a.Z - b.Z);
@@ -107,8 +106,6 @@ namespace Rhino.Geometry
         public double T0 { get; set; }
         public double T1 { get; set; }
         public double Length => T1 - T0;
-        public double Min => Math.Min(T0, T1);
-        public double Max => Math.Max(T0, T1);
         public bool IsValid => !double.IsNaN(T0) && !double.IsNaN(T1) && T0 != RhinoMath.UnsetValue && T1 != RhinoMath.UnsetValue;
         public double ParameterAt(double normalized) => T0 + normalized * (T1 - T0);
     }
@@ -157,12 +154,6 @@ namespace Rhino.Geometry
         {
             var t = Identity; t.M03 = dx; t.M13 = dy; t.M23 = dz; return t;
         }
-        public static Transform Scale(Point3d anchor, double f)
-        {
-            var t = Identity; t.M00 = f; t.M11 = f; t.M22 = f;
-            t.M03 = anchor.X * (1 - f); t.M13 = anchor.Y * (1 - f); t.M23 = anchor.Z * (1 - f);
-            return t;
-        }
         public static Transform Rotation(double angle, Vector3d axis, Point3d center)
         {
             axis.Unitize();
@@ -175,7 +166,6 @@ namespace Rhino.Geometry
             };
             return Translation((Vector3d)center) * r * Translation(-(Vector3d)center);
         }
-        public bool IsValid => !double.IsNaN(M00 + M11 + M22 + M33);
         double this[int r, int c] => (r * 4 + c) switch
         {
             0 => M00, 1 => M01, 2 => M02, 3 => M03, 4 => M10, 5 => M11, 6 => M12, 7 => M13,
@@ -225,7 +215,6 @@ namespace Rhino.Geometry
             Min = new Point3d(Math.Min(Min.X, p.X), Math.Min(Min.Y, p.Y), Math.Min(Min.Z, p.Z));
             Max = new Point3d(Math.Max(Max.X, p.X), Math.Max(Max.Y, p.Y), Math.Max(Max.Z, p.Z));
         }
-        public bool Contains(Point3d p) => IsValid && p.X >= Min.X && p.Y >= Min.Y && p.Z >= Min.Z && p.X <= Max.X && p.Y <= Max.Y && p.Z <= Max.Z;
     }
 
     public struct Line
@@ -236,9 +225,7 @@ namespace Rhino.Geometry
         public Point3d To { get; set; }
         public double Length => From.DistanceTo(To);
         public Point3d PointAt(double t) => From + t * (To - From);
-        public bool IsValid => From.IsValid && To.IsValid;
         public bool Transform(Transform x) { From = x * From; To = x * To; return true; }
-        public LineCurve ToNurbsCurve() => new LineCurve(this);
     }
 
     public class Polyline : List<Point3d>
@@ -246,7 +233,6 @@ namespace Rhino.Geometry
         public Polyline() { }
         public Polyline(IEnumerable<Point3d> points) : base(points) { }
         public bool IsClosed => Count > 2 && this[0].DistanceTo(this[Count - 1]) < 1e-12;
-        public int SegmentCount => Math.Max(0, Count - 1);
         public double Length { get { double l = 0; for (int i = 1; i < Count; i++) l += this[i - 1].DistanceTo(this[i]); return l; } }
         public Point3d PointAt(double t)
         {
@@ -262,7 +248,6 @@ namespace Rhino.Geometry
             for (int i = 0; i < Count; i++) { double e = this[i].DistanceToSquared(testPoint); if (e < d) { d = e; best = i; } }
             return best;
         }
-        public Line[] GetSegments() => Enumerable.Range(0, SegmentCount).Select(i => new Line(this[i], this[i + 1])).ToArray();
         public void Transform(Transform x) { for (int i = 0; i < Count; i++) this[i] = x * this[i]; }
         public PolylineCurve ToPolylineCurve() => new PolylineCurve(this);
         public NurbsCurve ToNurbsCurve() => new NurbsCurve(new Polyline(this));
@@ -276,8 +261,6 @@ namespace Rhino.Geometry
         public Circle(Plane plane, Point3d center, double radius) : this(new Plane(center, plane.XAxis, plane.YAxis), radius) { }
         public Plane Plane { get; set; }
         public double Radius { get; set; }
-        public Point3d Center => Plane.Origin;
-        public bool IsValid => Radius > 0;
         public Point3d PointAt(double t) => Plane.PointAt(Radius * Math.Cos(t), Radius * Math.Sin(t));
         public bool Transform(Transform x)
         {
