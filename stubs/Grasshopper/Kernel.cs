@@ -18,6 +18,7 @@ namespace GH_IO.Serialization
     public interface GH_IWriter { }
 }
 
+// Namespaces the components import; nothing in them is called.
 namespace Grasshopper
 {
     public static class Instances { }
@@ -116,10 +117,9 @@ namespace Grasshopper.Kernel
     {
         public GH_Param(string name, string nickName, GH_ParamAccess access, object[] defaults)
         {
-            Name = name; NickName = nickName; Access = access; PersistentData = defaults;
+            Name = name; Access = access; PersistentData = defaults;
         }
         public string Name { get; }
-        public string NickName { get; }
         public GH_ParamAccess Access { get; }
         public bool Optional { get; set; }
         internal object[] PersistentData;
@@ -208,16 +208,12 @@ namespace Grasshopper.Kernel
 
         protected GH_Component(string name, string nickname, string description, string category, string subCategory)
         {
-            Name = name; NickName = nickname; Description = description; Category = category; SubCategory = subCategory;
+            Name = name;
             RegisterInputParams(new GH_InputParamManager(Params.Input));
             RegisterOutputParams(new GH_OutputParamManager(Params.Output));
         }
 
         public string Name { get; }
-        public string NickName { get; }
-        public string Description { get; }
-        public string Category { get; }
-        public string SubCategory { get; }
         public string Message { get; set; }
         public GH_ComponentParamServer Params { get; } = new GH_ComponentParamServer();
         public abstract Guid ComponentGuid { get; }

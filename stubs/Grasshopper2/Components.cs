@@ -56,9 +56,8 @@ namespace Grasshopper2.Parameters
     /// <summary>An input or output: its defaults (from Set) and the data it holds.</summary>
     public class Parameter
     {
-        internal Parameter(string name, string nickName, Access access) { Name = name; NickName = nickName; Access = access; }
+        internal Parameter(string name, string nickName, Access access) { Name = name; Access = access; }
         public string Name { get; }
-        public string NickName { get; }
         public Access Access { get; }
         public ObjectDisplay Display { get; set; }
         public List<object> Defaults { get; } = new List<object>();
