@@ -77,9 +77,10 @@ namespace Tweener.Tests
         }
 
         [Fact]
-        public void RhoBumpMovesTheFieldNearItButNotOnTheBoundary()
+        public void RhoBumpMovesTheFieldNearItButNotOnTheBoundaryAndRestampsTheColours()
         {
             var tr = new TweenRegion3(Annulus(1, 4));
+            tr.SetTexture(1, 9, false, false);
             var before = tr.Displayed();
             var map = tr.ABM2boundin2boundplcin1;
             double factor = tr.gaugeRhoScale(0.25, 1) / 120.0;
@@ -94,6 +95,9 @@ namespace Tweener.Tests
             int near = Enumerable.Range(0, after.Length).OrderBy(i => Math.Pow(tr.ABM2.Vertices[i].X - 2.5, 2) + Math.Pow(tr.ABM2.Vertices[i].Y, 2)).First();
             Assert.True(Math.Abs(after[near] - before[near]) > 0.01);
             for (int i = 0; i < after.Length; i++) if (map[i] >= 0) Assert.Equal(before[i], after[i]);
+            var shown = tr.ABM2.DuplicateMesh();
+            TweenerG.StampVertexColors(shown, after, tr.Gradient, 255);
+            Assert.Equal(shown.VertexColors.Select(c => c.ToArgb()), tr.ABM2.VertexColors.Select(c => c.ToArgb()));
         }
 
         [Fact]

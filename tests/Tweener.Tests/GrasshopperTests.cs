@@ -142,6 +142,7 @@ namespace Tweener.Tests
             PlugInTests.Output(() => deep = (TR3WorkingMeshGoo)sol.Duplicate());
             Assert.NotEqual(sol.tr.Handle, deep.tr.Handle);
             Assert.Equal(1, deep.tr.UseCount);
+            Assert.Equal(sol.WorkingABM2.TextureCoordinates, deep.WorkingABM2.TextureCoordinates);
 
             var preview = sol.WorkingABM2.DuplicateMesh();
             TweenerG.StampVertexColors(preview, preview.TextureCoordinates.Select(c => (double)c.X).ToArray(), new TweenGradient(12, new[] { 0.5 }, false, true), 242);

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Reflection;
 using Rhino;
 using Rhino.Geometry;
 using Rhino.Geometry.Intersect;
@@ -35,6 +36,26 @@ namespace Tweener.Tests
                 Assert.True(c.IsClosed);
                 var box = c.GetBoundingBox(false);
                 Assert.True(box.Min.X > 0 && box.Max.X < 10 && box.Min.Y > 0 && box.Max.Y < 4);
+            }
+            tr.Dispose();
+            var conduit = typeof(TweenRegion).GetField("curvesConduit", BindingFlags.NonPublic | BindingFlags.Instance);
+            Assert.False(((Rhino.Display.DisplayConduit)conduit.GetValue(tr)).Enabled);
+        }
+
+        [Fact]
+        public void OuterCurveIsTweenedFromEvenWhenAHoleIsLonger()
+        {
+            var outer = new Rectangle3d(Plane.WorldXY, new Interval(0, 8), new Interval(0, 4)).ToPolyline().ToPolylineCurve();
+            var star = new Polyline(Enumerable.Range(0, 25).Select(i => new Point3d(
+                4 + (i % 2 == 0 ? 1.7 : 0.4) * Math.Cos(i % 24 * Math.PI / 12), 2 + (i % 2 == 0 ? 1.7 : 0.4) * Math.Sin(i % 24 * Math.PI / 12), 0))).ToPolylineCurve();
+            Assert.True(star.GetLength() > outer.GetLength());
+            var tr = new TweenRegion(outer, Guid.Empty, new[] { star }, new[] { Guid.Empty }, RhinoDoc.ActiveDoc, null, 5, 0, 5);
+            Assert.True(tr.IsValid, tr.IsValidWhyNot);
+            Assert.Equal(2, tr.nboundcomp);
+            for (int i = 0; i < 2; i++)
+            {
+                bool onOuter = tr.BoundaryPolylines[i].Item1.All(p => p.X < 1e-9 || p.X > 8 - 1e-9 || p.Y < 1e-9 || p.Y > 4 - 1e-9);
+                Assert.All(tr.GetBoundary(i), v => Assert.Equal(onOuter ? 0 : 1, v));
             }
         }
 

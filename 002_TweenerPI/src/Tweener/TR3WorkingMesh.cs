@@ -19,6 +19,7 @@ namespace Tweener
             WorkingABM2 = tr.ABM2.DuplicateMesh();
             WorkingABM2.Transform(x);
             WorkingXform = x;
+            foreach (double u in tr.Displayed()) WorkingABM2.TextureCoordinates.Add(u, 0);
             WorkingBoundaryValuesAsArrays = Enumerable.Range(0, tr.nboundcomp).Select(tr.GetBoundary).ToList();
             WorkingRho = (double[])tr.rho.Clone();
         }

@@ -68,6 +68,12 @@ namespace Tweener
             EnableMeshConduit();
         }
 
+        public override void Dispose()
+        {
+            base.Dispose();
+            curvesConduit.Enabled = false;
+        }
+
         public override void Hide(Mode m)
         {
             base.Hide(m);

@@ -153,7 +153,8 @@ namespace Tweener
         bool disposed;
         readonly MeshConduit meshConduit;
 
-        /// <summary>Components are the naked loops of the mesh: the longest gets 0, all others 1.</summary>
+        /// <summary>Components are the naked loops of the mesh: the one that holds the others (largest
+        /// bounding box; a planar region's outer curve) gets 0, all others 1.</summary>
         public TweenRegion3(Mesh m) : this(new FieldState(m))
         {
             var loops = m.GetNakedEdges() ?? new Polyline[0];
@@ -164,10 +165,10 @@ namespace Tweener
             }
             var index = new Dictionary<Point3f, int>();
             for (int i = m.Vertices.Count - 1; i >= 0; i--) index[m.Vertices[i]] = i;
-            int longest = Enumerable.Range(0, loops.Length).OrderByDescending(i => loops[i].Length).First();
+            int outermost = Enumerable.Range(0, loops.Length).OrderByDescending(i => new BoundingBox(loops[i]).Diagonal.Length).First();
             var comps = loops.Select(l => (l.IsClosed ? l.Take(l.Count - 1) : l)
                 .Select(p => index[new Point3f((float)p.X, (float)p.Y, (float)p.Z)]).ToArray()).ToList();
-            S.SetComponents(comps, loops.Select(l => l.IsClosed).ToList(), loops.Select((l, i) => i == longest ? 0.0 : 1.0).ToList());
+            S.SetComponents(comps, loops.Select(l => l.IsClosed).ToList(), loops.Select((l, i) => i == outermost ? 0.0 : 1.0).ToList());
             S.Solve();
         }
 
@@ -238,7 +239,11 @@ namespace Tweener
             .Select((c, i) => Tuple.Create(new Polyline(c.Select(v => (Point3d)S.Mesh.Vertices[v])), S.Closed[i])).ToArray();
         public double[] GetBoundary(int i) => (double[])S.Values[i].Clone();
         public void SetBoundary(int i, double[] values) => Array.Copy(values, S.Values[i], S.Values[i].Length);
-        public void BoundaryToScalarField() => S.Solve();
+        public void BoundaryToScalarField()
+        {
+            S.Solve();
+            if (HasColors) TweenerG.StampVertexColors(ABM2, S.U, Gradient, 255);
+        }
         public double[] Displayed() => (double[])S.U.Clone();
 
         public IntPtr Handle => S.Handle;
@@ -293,7 +298,7 @@ namespace Tweener
             RhinoDoc.ActiveDoc.Objects.AddMesh(m, new ObjectAttributes { Name = "Tweener mesh" });
         }
 
-        public void Dispose()
+        public virtual void Dispose()
         {
             if (disposed) return;
             disposed = true;
