@@ -1,6 +1,7 @@
 // Stand-in for Grasshopper 1: components with their parameter managers, data access with the goo
 // conversions the Tweener components rely on, runtime messages, goo, preview interfaces and the
-// assembly info. CollectData and ComputeData are the host's side: copy the sources' data in, solve.
+// assembly info. CollectData and ComputeData are the host's side: copy the sources' data in, solve
+// (what a component throws becomes its error message).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -244,12 +245,14 @@ namespace Grasshopper.Kernel
                 }
         }
 
-        /// <summary>Host side: solves once with the inputs' data (or their defaults).</summary>
+        /// <summary>Host side: solves once with the inputs' data (or their defaults); what the
+        /// component throws becomes its error message.</summary>
         public void ComputeData()
         {
             messages.Clear();
             foreach (var p in Params.Output) p.VolatileData.Clear();
-            SolveInstance(new DataAccess(this));
+            try { SolveInstance(new DataAccess(this)); }
+            catch (Exception e) { AddRuntimeMessage(GH_RuntimeMessageLevel.Error, e.Message); }
             AfterSolveInstance();
         }
 

@@ -59,7 +59,7 @@ namespace Rhino.PlugIns
         public Assembly Assembly => GetType().Assembly;
         public string Version => FileVersionInfo.GetVersionInfo(Assembly.Location).FileVersion;
         public PersistentSettings Settings => settings ??= new PersistentSettings(Path.Combine(
-            Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "RhinoStandIn", Assembly.GetName().Name + ".settings"));
+            Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData, Environment.SpecialFolderOption.Create), "RhinoStandIn", Assembly.GetName().Name + ".settings"));
 
         protected virtual LoadReturnCode OnLoad(ref string errorMessage) => LoadReturnCode.Success;
         protected virtual void OnShutdown() { }

@@ -33,26 +33,24 @@ namespace Tweener.Tests
         [Fact]
         public void LicenseStatusStoresAFilteredKey()
         {
-            string appdata = Environment.GetEnvironmentVariable("APPDATA");
-            var dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "tweener-" + Guid.NewGuid()));
-            Environment.SetEnvironmentVariable("APPDATA", dir.FullName);
+            string file = Environment.ExpandEnvironmentVariables("%appdata%\\Tweener.lic");
+            File.Delete(file);
             try
             {
                 var c = Solve(new TweenLicenseStatus(), "abc");
                 Assert.Single(c.RuntimeMessages(GH_RuntimeMessageLevel.Warning));
-                Assert.Empty(dir.GetFiles());
+                Assert.False(File.Exists(file));
                 Assert.Empty(c.Params.Output[0].VolatileData);
                 string key = string.Concat(Enumerable.Repeat("ab12-", 10));
                 c = Solve(new TweenLicenseStatus(), key);
-                Assert.Equal(key.Replace("-", ""), File.ReadAllText(Environment.ExpandEnvironmentVariables("%appdata%\\Tweener.lic")));
+                Assert.Equal(key.Replace("-", ""), File.ReadAllText(file));
                 Assert.Equal(TweenerG.Li.Item2, c.Params.Output[0].VolatileData[0]);
                 Assert.Equal(key.Replace("-", ""), c.Params.Output[2].VolatileData[0]);
                 Assert.Equal("0.7.7002.1019", c.Params.Output[5].VolatileData[0]);
             }
             finally
             {
-                Environment.SetEnvironmentVariable("APPDATA", appdata);
-                dir.Delete(true);
+                File.Delete(file);
             }
         }
 
@@ -81,6 +79,8 @@ namespace Tweener.Tests
             Assert.Equal(2, reset.tr.nboundcomp);
             Assert.Single(reset.Isolines(new[] { 0.5 }));
             Assert.Equal(32, sol.tr.GetBoundary(0).Length);
+            var nothingFrom = Solve(new TweenerResetCurvesComponent(), sol, null, new Line(1, 0, 1.5, 1, 0, 2));
+            Assert.Contains("curves to tween from and to", Assert.Single(nothingFrom.RuntimeMessages(GH_RuntimeMessageLevel.Error)));
         }
 
         [Fact]
