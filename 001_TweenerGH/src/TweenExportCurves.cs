@@ -38,6 +38,7 @@ namespace TweenerGH
                 var soft = TweenerG.Li; AddRuntimeMessage(GH_RuntimeMessageLevel.Error, soft.Item2);
                 return;
             }
+            p = null;
             DA.GetData(0,ref p);
             if(p == null)
             {

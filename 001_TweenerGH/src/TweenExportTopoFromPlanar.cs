@@ -39,6 +39,7 @@ namespace TweenerGH
                 return;
             }
 
+            p = null;
             DA.GetData(0, ref p);
 
             if (p == null)

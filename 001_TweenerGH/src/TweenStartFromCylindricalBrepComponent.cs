@@ -89,9 +89,9 @@ namespace TweenerGH
                 return;
             }
 
-            // GetNakedEdges returns one polyline per boundary loop, so a count of 2 means a
-            // cylinder-like surface.
-            if (mesh.GetNakedEdges().Count() != 2)
+            // GetNakedEdges returns one polyline per boundary loop (null for a closed mesh), so a
+            // count of 2 means a cylinder-like surface.
+            if (mesh.GetNakedEdges()?.Count() != 2)
             {
                AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "This brep does not have two components of naked boundaries (- like a cylinder).");
                 return;

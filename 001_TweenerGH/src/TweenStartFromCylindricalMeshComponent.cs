@@ -59,7 +59,7 @@ namespace TweenerGH
             // leaves t disposed.
             t?.Dispose();
             // The mesh must have exactly two naked edge loops, one for each end of the tween.
-            if (m.GetNakedEdges().Count() != 2)
+            if (m.GetNakedEdges()?.Count() != 2)
             {
                 AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "This mesh does not have two components of naked edges (- like a cylinder). We need a mesh with two connected sets of naked edges for this component.");
                 return;

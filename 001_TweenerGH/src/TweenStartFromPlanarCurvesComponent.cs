@@ -172,8 +172,9 @@ namespace TweenerGH
             }
 
            
-            // indices is a lazy query and is enumerated again here. The previous t is not disposed
+            // indices is a lazy query and is enumerated again here. The previous t is disposed
             // before it is replaced.
+            t?.Dispose();
             t = new TR3Goo(TweenRegion.ExtractRegion(tcurves0[Aind].Value, indices.Select(i => tcurves0[i].Value), q));
 
             if (!t.IsValid)

@@ -42,8 +42,9 @@ namespace TweenerGH
                 var soft = TweenerG.Li; AddRuntimeMessage(GH_RuntimeMessageLevel.Error, soft.Item2);
                 return;
             }
-            // The field p is reused between solves. Only this GetData call sets it for the current
-            // iteration.
+            // The field p is cleared first, so an input that GetData cannot read is reported, not
+            // the previous solve's tweener.
+            p = null;
             DA.GetData(0,ref p);
             if(p == null)
             {

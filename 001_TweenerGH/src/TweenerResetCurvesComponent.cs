@@ -39,9 +39,8 @@ namespace TweenerGH
 
         protected override void SolveInstance(IGH_DataAccess DA)
         {
-            // The previous input reference is kept so the duplicate is only made again when the
-            // incoming goo object changes.
-            var old = sol;
+            // sol is cleared first, so an input that GetData cannot read leaves it null.
+            sol = null;
             DA.GetData(0, ref sol);
             var newA = new List<Curve>();
             var newB = new List<Curve>();
@@ -54,12 +53,9 @@ namespace TweenerGH
                AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "One or both curves are invalid.");
                 return;
             }
-            // Reference comparison. The same object arriving again reuses solcopy, which already
-            // holds the earlier ResetBoundary call.
-            if (sol != old)
-                solcopy = (TR3WorkingMeshGoo)sol.Duplicate();
-            // solcopy stays null until a non-null input has been duplicated. That is why it,
-            // rather than sol, is the one checked.
+            // A fresh duplicate each solve, so no two outputs share one instance; a null input
+            // gives a null copy, and the check below reports it.
+            solcopy = (TR3WorkingMeshGoo)sol?.Duplicate();
             if (solcopy == null){
             AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "The input parameter is not a Tweener");
                 return;}
@@ -67,8 +63,7 @@ namespace TweenerGH
             if (!solcopy.IsValid){
             AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "The input parameter is an invalid Tweener.");
                 return;}
-            // ResetBoundary modifies the cached copy in place. The same instance is sent out on
-            // every solve.
+            // ResetBoundary modifies this solve's copy in place.
             solcopy.ResetBoundary(newA, newB);
 
             DA.SetData(0, solcopy);

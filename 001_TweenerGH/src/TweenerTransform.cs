@@ -27,6 +27,7 @@ namespace TweenerGH
         }
         protected override void SolveInstance(IGH_DataAccess DA)
         {
+            sol = null;
             DA.GetData(0, ref sol);
             // Transforming the input directly would move the upstream component's data. A null
             // input gives a null copy, and the check below reports it.

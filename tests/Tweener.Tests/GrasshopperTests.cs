@@ -73,12 +73,21 @@ namespace Tweener.Tests
             Assert.Equal(5, moved.BoundingBox.Min.Z, 5);
             Assert.Equal(0, sol.BoundingBox.Min.Z, 5);
             Assert.Equal(sol.tr.Handle, moved.tr.Handle);
-            var reset = (TR3WorkingMeshGoo)Solve(new TweenerResetCurvesComponent(), sol,
+            var resetter = new TweenerResetCurvesComponent();
+            var reset = (TR3WorkingMeshGoo)Solve(resetter, sol,
                 new Circle(new Point3d(0, 0, 0.5), 1).ToNurbsCurve(), new Line(1, 0, 1.5, 1, 0, 2)).Params.Output[0].VolatileData[0];
             Assert.NotEqual(sol.tr.Handle, reset.tr.Handle);
             Assert.Equal(2, reset.tr.nboundcomp);
             Assert.Single(reset.Isolines(new[] { 0.5 }));
             Assert.Equal(32, sol.tr.GetBoundary(0).Length);
+            resetter.Params.Input[2].VolatileData.Clear();
+            Assert.NotSame(reset, Solve(resetter, null, null, new Line(-1, 0, 1.5, -1, 0, 2)).Params.Output[0].VolatileData[0]);
+            foreach (var c in new GH_Component[] { resetter, Solve(new TweenerTransform(), sol) })
+            {
+                c.Params.Input[0].VolatileData.Clear();
+                Assert.Equal("The input parameter is not a Tweener", Assert.Single(Solve(c).RuntimeMessages(GH_RuntimeMessageLevel.Error)));
+                Assert.Empty(c.Params.Output[0].VolatileData);
+            }
             var nothingFrom = Solve(new TweenerResetCurvesComponent(), sol, null, new Line(1, 0, 1.5, 1, 0, 2));
             Assert.Contains("curves to tween from and to", Assert.Single(nothingFrom.RuntimeMessages(GH_RuntimeMessageLevel.Error)));
         }
