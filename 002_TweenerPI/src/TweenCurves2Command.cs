@@ -241,9 +241,8 @@ namespace TweenerPI
 
 
             TweenerPlugIn.Tw.DisableMeshConduit();
-            // The fade animation runs off the command thread, so RunCommand returns Success before
-            // the animation ends.
-            Task.Run(() =>
+            // The fade animation runs on the command's own (UI) thread, as redraws must; RunCommand
+            // returns Success when it ends.
             {
                 AnimDisplayConduit3 adc = new AnimDisplayConduit3(TweenerPlugIn.Tw);
                 adc.Enabled = true;
@@ -292,7 +291,7 @@ namespace TweenerPI
 
 
 
-            });
+            }
 
             Atoms.atoms.Add(new Atom(TweenerPlugIn.Tw.ABM2.Vertices.Count, this.GetType().Name));
 

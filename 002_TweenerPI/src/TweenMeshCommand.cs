@@ -89,7 +89,7 @@ namespace TweenerPI
                 return Result.Failure;
             }
 
-            GetObject gm = new GetObject();
+            using GetObject gm = new GetObject();
             gm.GeometryFilter = ObjectType.Mesh;
             gm.GroupSelect = true;
             gm.SubObjectSelect = false;

@@ -7,6 +7,7 @@ using Rhino.Input.Custom;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.Linq;
 using static Tweener.Atom;
 using static Tweener.Atoms;
 
@@ -101,6 +102,9 @@ namespace TweenerPI
                     closestTan = curve.TangentAt(par);
                 }
             }
+            // The boundary component edited is the one nearest the picked point, typed or clicked.
+            int index1 = Enumerable.Range(0, tweenRegion.BoundaryPolylines.Length).OrderBy(i =>
+                tweenRegion.BoundaryPolylines[i].Item1[tweenRegion.BoundaryPolylines[i].Item1.ClosestIndex(basePoint)].DistanceToSquared(basePoint)).First();
             Vector3d closestRotTan = closestTan;
             // Horizontal normal to the boundary at the pick, used to shift the camera target off
             // the curve.
@@ -142,7 +146,7 @@ namespace TweenerPI
             }
             RhinoApp.Write("Tweener needed to change your active viewport to perspective projection and shaded display mode.");
 
-            AddControlGetPoint getPointConduit = new AddControlGetPoint(closestPlanarCurve, closestHorPoint, gp.Index1, how);
+            AddControlGetPoint getPointConduit = new AddControlGetPoint(closestPlanarCurve, closestHorPoint, index1, how);
             getPointConduit.SetCommandPrompt("Add a boundary weight control function to guide your tween curves.");
             getPointConduit.DynamicDrawColor = Color.HotPink;
             getPointConduit.DrawLineFromPoint(closestHorPoint, true);
@@ -150,6 +154,15 @@ namespace TweenerPI
             tweenRegion.DisableConduits();
             doc.Views.Redraw();
             getPointConduit.Get();
+            // Escape puts back the values from before the drag; nothing is committed.
+            if (getPointConduit.CommandResult() != Result.Success)
+            {
+                tweenRegion.SetBoundary(index1, getPointConduit.vals0);
+                tweenRegion.BoundaryToScalarField();
+                tweenRegion.EnableConduits();
+                doc.Views.Redraw();
+                return getPointConduit.CommandResult();
+            }
             tweenRegion.CommitScalarFieldToIsolines(5);
             tweenRegion.EnableConduits();
             doc.Views.Redraw();
@@ -162,7 +175,7 @@ namespace TweenerPI
             {
                 // The edited component was already overwritten by the drag, so its old values come
                 // from vals0.
-                list.Add(count == gp.Index1 ? getPointConduit.vals0 : tweenRegion.GetBoundary(count));
+                list.Add(count == index1 ? getPointConduit.vals0 : tweenRegion.GetBoundary(count));
             }
             
             doc.AddCustomUndoEvent("TweenerUndoControl", OnUndoAddControl, list);

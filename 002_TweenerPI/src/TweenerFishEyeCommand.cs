@@ -77,7 +77,7 @@ namespace TweenerPI
             RhinoDoc.ActiveDoc.Views.ActiveView.ActiveViewport.DisplayMode = tds;
 
             // The mesh conduit stays off while the picker draws the mesh itself; both exit paths
-            // re-enable or leave it to the later steps.
+            // re-enable it.
             TweenerPlugIn.Tw.DisableMeshConduit();
             double[] rho0 = new double[TweenerPlugIn.Tw.rho.Length];
             TweenerPlugIn.Tw.rho.CopyTo(rho0, 0);
@@ -111,11 +111,12 @@ namespace TweenerPI
             // enter here upon successful completion
 
             go = null;
-            // The last preview from OnMouseMove is kept as the result; only the isolines need
-            // committing.
+            // The last preview from OnMouseMove is kept as the result; the isolines are committed
+            // and the mesh shown again.
             tr.Enabled = false;
 
             (TweenerPlugIn.Tw as TweenRegion)?.CommitScalarFieldToIsolines(5);
+            TweenerPlugIn.Tw.EnableMeshConduit();
 
 
             Atoms.atoms.Add(
@@ -216,7 +217,8 @@ namespace TweenerPI
                         anchorwp = e.WindowPoint;
                         shiftdown = true;
                     }
-                    FeBwSq = Math.Pow(e.Point.X - anchor.X, 2);
+                    // At the anchor's X the last radius is kept, so the Gaussian never divides by zero.
+                    if (e.Point.X != anchor.X) FeBwSq = Math.Pow(e.Point.X - anchor.X, 2);
                     // Inverse of the height rule: a Y offset of Scale/5 gives userfactor 1, and a
                     // cursor below the anchor gives a negative strength.
                     userfactor = (e.Point.Y - anchor.Y) / TweenerPlugIn.Tw.Scale * 5;
@@ -244,8 +246,7 @@ namespace TweenerPI
                     double y2 = (pt.Y - pf.Y);
 
                     // Gaussian bump: at the centre the change is 5*userfactor*factor, and it falls
-                    // to about 37% of that at a distance equal to the radius. A zero FeBwSq gives
-                    // NaN or infinity in the exponent.
+                    // to about 37% of that at a distance equal to the radius.
                     TweenerPlugIn.Tw.rho[i] = rho0[i] - 5.0 * userfactor * factor * Math.Exp(-(x2 * x2 + y2 * y2) / FeBwSq);
                 });
 
@@ -275,21 +276,20 @@ namespace TweenerPI
             }
             var tr = TweenerPlugIn.Tw;
 
+            double[] rho00 = (e.Tag as double[])!;
+            // A stored copy from a tweener with another vertex count cannot be applied; it is
+            // checked before anything changes or a redo step is registered.
+            if (rho00.Length != TweenerPlugIn.Tw.rho.Length)
+            {
+                return;
+            }
+
             double[] rho0 = new double[TweenerPlugIn.Tw.rho.Length];
             TweenerPlugIn.Tw.rho.CopyTo(rho0, 0);
             // Registered before the state changes, so it holds the values being replaced.
             e.Document.AddCustomUndoEvent("TweenerUndoFishEye", OnUndoFishEye, rho0);
 
-            double[] rho00 = (e.Tag as double[])!;
-            // The mesh conduit is turned off before the size check; on a size mismatch it is not
-            // turned back on.
             tr.DisableMeshConduit();
-
-            // A stored copy from a tweener with another vertex count cannot be applied.
-            if (rho00.Length != TweenerPlugIn.Tw.rho.Length)
-            {
-                return;
-            }
 
             rho00.CopyTo(TweenerPlugIn.Tw.rho, 0);
             TweenerPlugIn.Tw.BoundaryToScalarField();

@@ -100,6 +100,7 @@ namespace TweenerPI
             tr.Enabled = false;
 
             (TweenerPlugIn.Tw as TweenRegion)?.CommitScalarFieldToIsolines(5);
+            TweenerPlugIn.Tw.EnableMeshConduit();
 
 
             Atoms.atoms.Add(
@@ -165,8 +166,9 @@ namespace TweenerPI
                         anchor = new Point3d(e.Point);
                         shiftdown = true;
                     }
-                    // A zero radius here makes the exponent below divide by zero.
-                    FeBwSq = anchor.DistanceToSquared(e.Point);
+                    // A zero distance keeps the last radius, so the exponent below never divides by
+                    // zero.
+                    if (anchor.DistanceToSquared(e.Point) > 0) FeBwSq = anchor.DistanceToSquared(e.Point);
                 }
                 else
                 {

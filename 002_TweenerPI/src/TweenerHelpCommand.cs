@@ -30,11 +30,11 @@ namespace TweenerPI
                     using var x = w.GetResponse().GetResponseStream();
                     using var sr = new System.IO.StreamReader(x);
                     string a = sr.ReadToEnd();
-                    // The version is cut from the raw search response by position; any failure is
-                    // swallowed and only leaves versionfromyak empty.
+                    // The version is the quoted value after the first "version" key of the raw
+                    // search response; any failure is swallowed and only leaves versionfromyak empty.
                     a = a.Substring(a.IndexOf("version"));
                     a = a.Substring(a.IndexOf("\"") + 3);
-                    versionfromyak = a.Substring(0, a.Length - 4);
+                    versionfromyak = a.Substring(0, a.IndexOf("\""));
                 }
                 catch { }
                 // Any difference is reported, not only a newer version, and nothing is reported if

@@ -68,7 +68,7 @@ namespace TweenerPI
                                     string a = sr.ReadToEnd();
                                     a = a.Substring(a.IndexOf("version"));
                                     a = a.Substring(a.IndexOf("\"") + 3);
-                                    versiononyak = a.Substring(0, a.Length - 4);
+                                    versiononyak = a.Substring(0, a.IndexOf("\""));
                                 }
                             }
                         }

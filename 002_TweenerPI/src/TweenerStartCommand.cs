@@ -172,23 +172,32 @@ namespace TweenerPI
                 }
             }
 
-            // The tween is built on a worker thread. The lock flag and trc are set for the whole
-            // build, so other commands and undo handlers refuse to run until it finishes.
+            // The tween is built on a worker thread. The lock flag and trc are set before it starts
+            // and cleared when the build ends, even if it fails, so other commands and undo
+            // handlers refuse to run until it finishes.
+            TweenerPlugIn.TweenerLocked = true;
+            TweenerPlugIn.trc.Enabled = true;
             _ = System.Threading.Tasks.Task.Run(() =>
             {
                 RhinoApp.WriteLine("Tweening input ok ... ");
-                TweenerPlugIn.TweenerLocked = true;
-                TweenerPlugIn.trc.Enabled = true;
                 doc.Views.Redraw();
                 RhinoApp.Wait();
-                TweenerPlugIn.Tw = new TweenRegion(curves[Aind], curvesguids[Aind], Bind.Select(i => curves[i]),
-                    Bind.Select(i => curvesguids[i]), doc, PlugIn, qualoi.CurrentValue, smoothness.CurrentValue, nrCurvesoi.CurrentValue);
-                RhinoApp.WriteLine("Thanks for using Tweener. Visit https://tweener-maker.example/Tweeners for more info." +
-                                   "\nTween operation started sucessfully." +
-                                   "\nNow try to subdivide the curves with the Tweener_SetTexture command" +
-                                   "\n - or try to control your tween curves using the Tweener_AddControl command." +
-                                   "\n or the Tweener_FishEye command." +
-                                   "\nWhen you are satisfied with the result, export the gradient and/or tween lines using the Tweener_Apply command.\n");
+                try
+                {
+                    TweenerPlugIn.Tw = new TweenRegion(curves[Aind], curvesguids[Aind], Bind.Select(i => curves[i]),
+                        Bind.Select(i => curvesguids[i]), doc, PlugIn, qualoi.CurrentValue, smoothness.CurrentValue, nrCurvesoi.CurrentValue);
+                    Atoms.atoms.Add(new Atom(TweenerPlugIn.Tw.ABM2.Vertices.Count, GetType().Name));
+                    RhinoApp.WriteLine("Thanks for using Tweener. Visit https://tweener-maker.example/Tweeners for more info." +
+                                       "\nTween operation started sucessfully." +
+                                       "\nNow try to subdivide the curves with the Tweener_SetTexture command" +
+                                       "\n - or try to control your tween curves using the Tweener_AddControl command." +
+                                       "\n or the Tweener_FishEye command." +
+                                       "\nWhen you are satisfied with the result, export the gradient and/or tween lines using the Tweener_Apply command.\n");
+                }
+                catch (Exception e)
+                {
+                    RhinoApp.WriteLine("Tweener could not start: " + e.Message);
+                }
                 TweenerPlugIn.TweenerLocked = false;
                 TweenerPlugIn.trc.Enabled = false;
             });
@@ -198,7 +207,6 @@ namespace TweenerPI
             // A tag of true means the next undo call hides the tween. False means it shows it
             // again.
             doc.AddCustomUndoEvent("TweenerUndoStart", OnUndoStart, true);
-            Atoms.atoms.Add(new Atom(TweenerPlugIn.Tw?.ABM2.Vertices.Count ?? 0, GetType().Name));
             return Result.Success;
         }
 
