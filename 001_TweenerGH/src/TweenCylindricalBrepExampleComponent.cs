@@ -37,8 +37,8 @@ namespace TweenerGH
             Cylinder cyl = new Cylinder(new Circle(1), 1);
             // Both false flags leave the cylinder uncapped, so the result is an open tube.
             Brep brep    = cyl.ToBrep(false, false);
-            // Shear: M12 adds 1.5·z to x, and M23 adds 0.3 to z, so the top rim at z = 1 shifts
-            // 1.5 in x and the tube is raised 0.3.
+            // Shear: M12 adds 1.5·z to y, and M23 adds 0.3 to z, so the top rim at z = 1 shifts
+            // 1.5 in y and the tube is raised 0.3.
             Transform X  = Transform.Identity;
             X.M12 = 1.5;
             X.M23 = 0.3;

@@ -174,9 +174,11 @@ namespace TweenerG2
             /// </summary>
             public Kel Fill;
             public bool HasFill;
+            public bool FillSpecial;
 
             public Kel Stroke;
             public bool HasStroke;
+            public bool StrokeSpecial;
 
             public float StrokeWidth;
 
@@ -185,6 +187,7 @@ namespace TweenerG2
                                           {
                                               Fill        = Kel.Make(SpecialColour.DimmestGrey),
                                               HasFill     = true,
+                                              FillSpecial = true,
                                               Stroke      = Kel.Make(Eto.Drawing.Colors.Black),
                                               HasStroke   = false,
                                               StrokeWidth = 1f,
@@ -201,7 +204,8 @@ namespace TweenerG2
             string av(string key) => style.TryGetValue(key, out var sv) ? sv : (string)el.Attribute(key);
 
             var fillVal = av("fill");
-            bool fillSpecial = false;
+            // Whether the paint is special is inherited with the paint itself.
+            bool fillSpecial = p.FillSpecial;
             if (fillVal != null)
             {
                 fillVal = fillVal.Trim();
@@ -209,21 +213,21 @@ namespace TweenerG2
                 if (IsNone(fillVal))                { p.HasFill = false; }
                 else
                 {
-                    fillSpecial = IsSpecialPaint(fillVal);
+                    p.FillSpecial = fillSpecial = IsSpecialPaint(fillVal);
                     p.Fill     = ParsePaint(fillVal);
                     p.HasFill  = true;
                 }
             }
 
             var stVal = av("stroke");
-            bool stSpecial = false;
+            bool stSpecial = p.StrokeSpecial;
             if (stVal != null)
             {
                 stVal = stVal.Trim();
                 if (IsNone(stVal))                  { p.HasStroke = false; }
                 else
                 {
-                    stSpecial  = IsSpecialPaint(stVal);
+                    p.StrokeSpecial = stSpecial = IsSpecialPaint(stVal);
                     p.Stroke   = ParsePaint(stVal);
                     p.HasStroke = true;
                 }
@@ -390,6 +394,9 @@ namespace TweenerG2
                 return float.Parse(tokens[i++], NumberStyles.Float, CultureInfo.InvariantCulture);
             }
 
+            // Arc flags are single digits that may be packed with what follows: "0110" reads 0, 1, 10.
+            float Flag() { var t = tokens[i]; if (t.Length == 1 || t[0] is not ('0' or '1')) return Num(); tokens[i] = t.Substring(1); return t[0] - '0'; }
+
             bool MoreNums() => i < tokens.Count && !(tokens[i].Length == 1 && char.IsLetter(tokens[i][0]));
 
             while (i < tokens.Count)
@@ -501,7 +508,7 @@ namespace TweenerG2
                         {
                             // rx ry x-axis-rotation large-arc sweep are read and ignored;
                             // the arc is approximated by a straight line to its endpoint.
-                            Num(); Num(); Num(); Num(); Num();
+                            Num(); Num(); Num(); Flag(); Flag();
                             // Seven numbers are consumed in total, so the next token lines up with
                             // the following command.
                             float x = Num(), y = Num();
@@ -519,6 +526,8 @@ namespace TweenerG2
                         // measures from there.
                         cur = start;
                         Flush();
+                        // Z takes no numbers: a stray one after it is skipped, so the loop moves on.
+                        if (MoreNums()) i++;
                         break;
 
                     // Unsupported command -- advance past it.

@@ -156,6 +156,9 @@ namespace Tweener.Tests
             Assert.Equal("Polyline 0,0 4,0 4,4 0,0 | fill DimmestGrey | no edge", icon.Shapes[2]);
             Assert.StartsWith("Curve C 0,0 1,1 2,1 3,0 C 3,0 3.6666667,1.3333334 4.6666665,1.3333334 6,0 L 6,0 8,0 L 8,0 0,0 |", icon.Shapes[3]);
             Assert.Equal("Box 1,1,3,3 | fill #FF00FF00 | edge #FF0000FF 1", icon.Shapes[4]);
+            var strayNumber = System.Threading.Tasks.Task.Run(() => SvgIcon.FromXml("<svg viewBox='0 0 24 24'><path d='M 0 0 L 2 0 Z 5 5'/></svg>"));
+            Assert.True(strayNumber.Wait(10000));
+            Assert.StartsWith("Curve L 0,0 2,0 L 2,0 0,0 |", Assert.Single(strayNumber.Result.Shapes));
         }
     }
 }

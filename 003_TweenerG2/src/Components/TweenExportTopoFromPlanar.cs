@@ -97,9 +97,10 @@ namespace TweenerG2.Components
                 return;
             }
 
-            // Level values: factors i/(n+1), i=1..n, gamma-applied.
+            // Level values: factors i/(n+1), i=1..n, gamma-applied; a level that gave no curve is
+            // skipped.
             var levelFactors = Enumerable.Range(1, numSteps).Select(i => i / (double)(numSteps + 1));
-            var levels = workingMesh.Isolines(levelFactors.Select(d => Math.Pow(d, gamma)));
+            var levels = workingMesh.Isolines(levelFactors.Select(d => Math.Pow(d, gamma))).Where(t => t.Item1 is not null).ToList();
 
             // Lift each curve: duplicate it and translate it in Z by its factor mapped into [domain.T0, domain.T1].
             var outputs = new Curve[levels.Count];

@@ -37,8 +37,8 @@ public sealed class TweenStartFromCylindricalBrep : ModularComponent
         Cylinder cyl = new(new Circle(1.0), 1.0);
         Brep b = cyl.ToBrep(false, false);
         Transform xf = Transform.Identity;
-        // M12 adds 1.5 times y to x and M23 adds 0.3 times z to y, so the cylinder is sheared
-        // rather than simply moved; a point at (0, 1, 1) goes to (1.5, 1.3, 1).
+        // M12 adds 1.5 times z to y and M23 adds 0.3 to z, so the cylinder is sheared rather than
+        // simply moved; a point at (0, 1, 1) goes to (0, 2.5, 1.3).
         xf.M12 = 1.5;
         xf.M23 = 0.3;
         // A Brep made from a cylinder may not take a general (non-similarity) transform until it
