@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using System.Threading.Tasks;
 using Rhino;
 using Rhino.Commands;
 using Rhino.Display;

@@ -161,8 +161,8 @@ namespace TweenerPI
                 {
                     if (shiftdown == false)
                     {
-                        // The anchor is the point where shift goes down, so the radius starts at
-                        // zero and grows with the drag distance.
+                        // The anchor is the point where shift goes down, so the radius grows with
+                        // the drag distance from there.
                         anchor = new Point3d(e.Point);
                         shiftdown = true;
                     }
