@@ -9,16 +9,16 @@ set -e
 root="$(cd "$(dirname "$0")/.." && pwd)"
 host="$1"; shift
 case "$host" in
-  rhino) projects="stubs/RhinoHost 002_TweenerPI/TweenerPI.csproj 003_TweenerG2/TweenerG2.csproj"
-         run=("$root/stubs/RhinoHost/bin/Debug/net10.0/RhinoHost.dll" "$root/002_TweenerPI/bin/Debug/net10.0/TweenerPI.dll") ;;
-  gh1)   projects="stubs/GrasshopperHost 001_TweenerGH/TweenerGH.csproj"
-         run=("$root/stubs/GrasshopperHost/bin/Debug/net10.0/GrasshopperHost.dll" "$root/001_TweenerGH/bin/Debug/net10.0/TweenerGH.dll") ;;
-  rhino-net48) projects="stubs/RhinoHost 002_TweenerPI/TweenerPI.csproj"
-         run=("$root/stubs/RhinoHost/bin/Debug/net48/RhinoHost.exe" "$root/002_TweenerPI/bin/Debug/net48/TweenerPI.dll") ;;
-  gh1-net48) projects="stubs/GrasshopperHost 001_TweenerGH/TweenerGH.csproj"
-         run=("$root/stubs/GrasshopperHost/bin/Debug/net48/GrasshopperHost.exe" "$root/001_TweenerGH/bin/Debug/net48/TweenerGH.dll") ;;
-  gh2)   projects="stubs/Grasshopper2Host 003_TweenerG2/TweenerG2.csproj"
-         run=("$root/stubs/Grasshopper2Host/bin/Debug/net10.0/Grasshopper2Host.dll" "$root/003_TweenerG2/bin/Debug/net10.0/TweenerG2.dll") ;;
+  rhino) projects="stubs/RhinoHost TweenerPI/TweenerPI.csproj TweenerG2/TweenerG2.csproj"
+         run=("$root/stubs/RhinoHost/bin/Debug/net10.0/RhinoHost.dll" "$root/TweenerPI/bin/Debug/net10.0/TweenerPI.dll") ;;
+  gh1)   projects="stubs/GrasshopperHost TweenerGH/TweenerGH.csproj"
+         run=("$root/stubs/GrasshopperHost/bin/Debug/net10.0/GrasshopperHost.dll" "$root/TweenerGH/bin/Debug/net10.0/TweenerGH.dll") ;;
+  rhino-net48) projects="stubs/RhinoHost TweenerPI/TweenerPI.csproj"
+         run=("$root/stubs/RhinoHost/bin/Debug/net48/RhinoHost.exe" "$root/TweenerPI/bin/Debug/net48/TweenerPI.dll") ;;
+  gh1-net48) projects="stubs/GrasshopperHost TweenerGH/TweenerGH.csproj"
+         run=("$root/stubs/GrasshopperHost/bin/Debug/net48/GrasshopperHost.exe" "$root/TweenerGH/bin/Debug/net48/TweenerGH.dll") ;;
+  gh2)   projects="stubs/Grasshopper2Host TweenerG2/TweenerG2.csproj"
+         run=("$root/stubs/Grasshopper2Host/bin/Debug/net10.0/Grasshopper2Host.dll" "$root/TweenerG2/bin/Debug/net10.0/TweenerG2.dll") ;;
   *) echo "usage: $0 rhino|gh1|gh2|rhino-net48|gh1-net48 [plug-in assemblies]" >&2; exit 2 ;;
 esac
 for p in stubs/LicenseServer $projects; do dotnet build "$root/$p" -nologo -v q >/dev/null; done
