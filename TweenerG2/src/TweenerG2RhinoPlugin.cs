@@ -33,11 +33,7 @@ namespace TweenerG2
                 try
                 {
                     Rhino.UI.Dialogs.ShowMessage(
-                        "Tweener for Grasshopper 2 requires Rhino 9.\n\n" +
-                        "Grasshopper 2 is in active development and ships only with the Rhino 9 WIP. It is not available in Rhino 8.\n\n" +
-                        "The Rhino 9 WIP is free of charge before release, and your existing Rhino 8 license works with it. Download from:\n" +
-                        "https://www.rhino3d.com/download/rhino/wip/\n\n" +
-                        "Tweener for Grasshopper 1 continues to ship in parallel and will remain available on Rhino 8 indefinitely.",
+                        Init.Gh2MissingMessage,
                         "Tweener for Grasshopper 2",
                         ShowMessageButton.OK,
                         ShowMessageIcon.Information);
@@ -45,11 +41,7 @@ namespace TweenerG2
                 catch
                 {
                     RhinoApp.WriteLine(
-                        "Tweener G2: Tweener for Grasshopper 2 requires Rhino 9.\n\n" +
-                        "Grasshopper 2 is in active development and ships only with the Rhino 9 WIP. It is not available in Rhino 8.\n\n" +
-                        "The Rhino 9 WIP is free of charge before release, and your existing Rhino 8 license works with it. Download from:\n" +
-                        "https://www.rhino3d.com/download/rhino/wip/\n\n" +
-                        "Tweener for Grasshopper 1 continues to ship in parallel and will remain available on Rhino 8 indefinitely.");
+                        "Tweener G2: " + Init.Gh2MissingMessage);
                 }
                 // Load still succeeds so Rhino does not list the plug-in as broken; the components
                 // simply never appear.

@@ -78,9 +78,9 @@ namespace TweenerG2.Components
             // Real values at the input twig level.
             Grasshopper2.Data.Twig<Double> fInput;
             access.GetTwig(1, out fInput);
-            double[]? lls = fInput.Items.ToArray();
+            double[]? factors = fInput.Items.ToArray();
             // An empty factor list falls back to the same five defaults set on the input.
-            var fList = lls is { Length: > 0 } ? lls.ToList() : Enumerable.Range(start: 1, count: 5).Select(f => Math.Pow(Math.Sin(f / 6.0 * Math.PI / 2), 2)).ToList();
+            var fList = factors is { Length: > 0 } ? factors.ToList() : Enumerable.Range(start: 1, count: 5).Select(f => Math.Pow(Math.Sin(f / 6.0 * Math.PI / 2), 2)).ToList();
 
             // Gamma below 0.001, including zero or negative, is treated as 1 rather than raised as
             // an error.

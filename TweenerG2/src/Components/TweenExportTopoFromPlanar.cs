@@ -107,7 +107,7 @@ namespace TweenerG2.Components
             for (int i = 0; i < levels.Count; i++)
             {
                 var (source, t) = levels[i];
-                var dup = (Curve)source.DuplicateCurve();
+                var dup = source.DuplicateCurve();
                 // Undoes the gamma so height follows the unshaped factor: with gamma 2, t = 0.25
                 // gives z = 0.5.
                 double z = Math.Pow(t, 1.0 / gamma);

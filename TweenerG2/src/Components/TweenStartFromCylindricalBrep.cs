@@ -89,7 +89,7 @@ public sealed class TweenStartFromCylindricalBrep : ModularComponent
 
     private void ProcessCore(Grasshopper2.Components.IDataAccess access, CancellationToken token)
     {
-        // ---- InputAdder: Brep (or Surface) → Brep --------------------------------
+        // ---- Input: Brep (or Surface) → Brep -------------------------------------
         Brep? brep = null;
         // The input may reach us as a Brep or as a bare Surface; a Surface is wrapped into a
         // single-face Brep so one meshing path serves both.
@@ -161,7 +161,7 @@ public sealed class TweenStartFromCylindricalBrep : ModularComponent
 
         if (token.IsCancellationRequested) return;
 
-        // ---- OutputAdder ---------------------------------------------------------
+        // ---- Output --------------------------------------------------------------
         access.SetItem(0, working);
         PreviewHelper.Emit(access, 1, working);
         // One record per successful solve, sized by the vertex count of the solved mesh; failed or

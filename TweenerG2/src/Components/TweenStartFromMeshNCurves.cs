@@ -135,7 +135,7 @@ public sealed class TweenStartFromMeshNCurves : ModularComponent
 
         if (token.IsCancellationRequested) return;
 
-        // ---- OutputAdder --------------------------------------------------------
+        // ---- Output -------------------------------------------------------------
         access.SetItem(0, working);
         PreviewHelper.Emit(access, 1, working);
         // Records vertex count and component name for each solve that got this far.

@@ -208,7 +208,7 @@ public sealed class TweenStartFromPlanarCurves : Grasshopper2.Components.Compone
 
         if (ct.IsCancellationRequested) return;
 
-        // 5. OutputAdder.
+        // 5. Output.
         access.SetItem(0, working);
         PreviewHelper.Emit(access, 1, working);
         // Added only after outputs are set, one per completed solve.
