@@ -91,7 +91,7 @@ namespace TweenerGH
             Mesh m;
             QuadRemeshParameters f = new QuadRemeshParameters();
             // Target count comes from the quality level through quadCount.
-            f.TargetQuadCount= f.TargetQuadCount = TweenerG.quadCount(q, true);
+            f.TargetQuadCount = TweenerG.quadCount(q, true);
             f.DetectHardEdges = true;
             // For a single-face brep, the curves are pulled onto that face and used as remesh
             // guides; polysurfaces are remeshed with no guides.
@@ -100,7 +100,7 @@ namespace TweenerGH
                 // Pulling may give zero or several pieces per curve; SelectMany flattens them all
                 // into one list.
                 var a = crvsAStart.SelectMany(x => x.Value.PullToBrepFace(brpSurface.Faces[0], DocumentTolerance()));
-                var b = crvsBEnd.SelectMany(     x => x.Value.PullToBrepFace(brpSurface.Faces[0], DocumentTolerance())); ;
+                var b = crvsBEnd.SelectMany(     x => x.Value.PullToBrepFace(brpSurface.Faces[0], DocumentTolerance()));
                 f.GuideCurveInfluence = 2;
                 m = Mesh.QuadRemeshBrep(brpSurface, f, a.Concat(b));
 

@@ -48,9 +48,8 @@ namespace TweenerGH
 
           ClearRuntimeMessages();
 
-            Mesh mesh = null;
-            DA.GetData(0, ref mesh);
-            Mesh m = mesh;
+            Mesh m = null;
+            DA.GetData(0, ref m);
             // A missing, invalid or empty mesh returns without any message, so an unconnected
             // input stays quiet.
             if (m == null || !m.IsValid || m.Vertices.Count == 0)

@@ -49,17 +49,16 @@ namespace TweenerGH
 
             ClearRuntimeMessages();
 
-            Mesh mesh = null;
-            DA.GetData(0, ref mesh);
-            var m = mesh;
+            Mesh m = null;
+            DA.GetData(0, ref m);
             // An empty or invalid mesh returns silently. The curve lists are never read in that
             // case.
             if (m == null || !m.IsValid || m.Vertices.Count == 0)
                 return;
 
             // The curves are read as TweenCurve so that the precious flag is still available.
-            List<TweenCurve> tcurves = new List<TweenCurve>();
-            DA.GetDataList(1, tcurves);
+            List<TweenCurve> Acurves = new List<TweenCurve>();
+            DA.GetDataList(1, Acurves);
             List<TweenCurve> Bcurves = new List<TweenCurve>();
             DA.GetDataList(2, Bcurves);
             
@@ -67,7 +66,7 @@ namespace TweenerGH
             // re-using tween curves. Pro skips this check.
             if (!TweenerG.Pro.Value)
             {
-                if (tcurves.Concat(Bcurves).Any(y => y.precious == true))
+                if (Acurves.Concat(Bcurves).Any(y => y.precious == true))
                 {
                   AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "To re-use Tween curves, please contact sales@vendor.example for the pro version.");
                     return;
@@ -80,7 +79,7 @@ namespace TweenerGH
             m = m.DuplicateMesh();
             // Only the raw curves are passed on. The precious flag is not carried into TR3Goo, and
             // empty lists reach it unchecked.
-            t = new TR3Goo(m, tcurves.Select(x => x.Value).ToArray(), Bcurves.Select(x => x.Value).ToArray());
+            t = new TR3Goo(m, Acurves.Select(x => x.Value).ToArray(), Bcurves.Select(x => x.Value).ToArray());
             if (!t.IsValid)
             {
                 AddRuntimeMessage(GH_RuntimeMessageLevel.Error, t.IsValidWhyNot);
