@@ -127,8 +127,8 @@ namespace TweenerPI
 
             }
 
-            Mesh InputMesh = (Mesh)gm.Object(0).Mesh();
-            Guid guidd = gm.Object(0).ObjectId;
+            Mesh InputMesh = gm.Object(0).Mesh();
+            Guid inputMeshGuid = gm.Object(0).ObjectId;
 
             if (gm.CommandResult() != Result.Success || gm.ObjectCount != 1 || InputMesh == null)
             {
@@ -164,7 +164,7 @@ namespace TweenerPI
 
             // The source object is deleted before baking, so the document never holds both the
             // original and its replacement.
-            doc.Objects.Delete(guidd,true);
+            doc.Objects.Delete(inputMeshGuid,true);
 
             TweenerPlugIn.Tw.BakeMesh();
             TweenerPlugIn.Tw.Dispose();

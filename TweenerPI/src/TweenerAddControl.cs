@@ -126,12 +126,12 @@ namespace TweenerPI
                 Point3d to = closestHorPoint + tscale * (new Vector3d(0, 0, 1) - closestRotTan);
                 Vector3d fromdir = doc.Views.ActiveView.ActiveViewport.CameraDirection;
                 int numRedraws = 100; // 100 seems a good trade-off between quality and performance.
-                double nminus1 = (double)(numRedraws - 1);
+                double nminus1 = numRedraws - 1;
                 for (int count = 0; count < numRedraws; count++)
                 {
                     // sin² easing: f goes from 0 to 1 with zero slope at both ends, so the camera
                     // eases in and out.
-                    double f = Math.Pow(Math.Sin((double)count / nminus1 * Math.PI / 2), 2);
+                    double f = Math.Pow(Math.Sin(count / nminus1 * Math.PI / 2), 2);
                     Point3d loc = f * to + (1 - f) * from;
                     doc.Views.ActiveView.ActiveViewport.SetCameraLocation(loc, false);
                     Vector3d newDir = f * (closestHorPoint - loc) + (1 - f) * fromdir;
@@ -170,7 +170,7 @@ namespace TweenerPI
             RhinoApp.WriteLine("When you like the tween curves, call the Tweener_Apply command to bake the gradient mesh and/or the tween curves");
             // Undo snapshot: the pre-drag values for the edited component and the current values
             // for all others.
-            List<double[]> list = new List<double[]>(tweenRegion.nboundcomp) { Capacity = tweenRegion.nboundcomp };
+            List<double[]> list = new List<double[]>(tweenRegion.nboundcomp);
             for(int count = 0; count < tweenRegion.nboundcomp; count ++)
             {
                 // The edited component was already overwritten by the drag, so its old values come
@@ -201,17 +201,17 @@ namespace TweenerPI
 
             // Current boundaries are pushed as a new undo event before restoring, so the undo can
             // itself be redone.
-            List<double[]> new_stuff = new List<double[]>(activetweenregion.BoundaryPolylines.Length) { Capacity = activetweenregion.BoundaryPolylines.Length };
+            List<double[]> currentBoundaries = new List<double[]>(activetweenregion.BoundaryPolylines.Length);
             for (int count = 0; count < activetweenregion.BoundaryPolylines.Length; count++)
             {
-                new_stuff.Add(activetweenregion.GetBoundary(count));
+                currentBoundaries.Add(activetweenregion.GetBoundary(count));
             }
-            e.Document.AddCustomUndoEvent("TweenerUndoControl", OnUndoAddControl, new_stuff);
-            List<double[]> old_stuff = (List<double[]>)e.Tag;
+            e.Document.AddCustomUndoEvent("TweenerUndoControl", OnUndoAddControl, currentBoundaries);
+            List<double[]> previousBoundaries = (List<double[]>)e.Tag;
             RhinoApp.WriteLine("Going back.");
             tweenRegion.DisableConduits();
             int count2 = 0;
-            foreach(double[] old in old_stuff)
+            foreach(double[] old in previousBoundaries)
             {
                 tweenRegion.SetBoundary(count2++, old);
             }
@@ -453,20 +453,20 @@ namespace TweenerPI
                 }
                 
                 // Make them into lines
-                Point3d okay = new();
+                Point3d previous = new();
                 for (int count = 0; count < Acount; count ++)
                 {
                     // Lays the profile out along the tangent, centred on first_index: Mod(... +
                     // Acount/2) - Acount/2 maps each index to a signed offset in [-Acount/2,
                     // Acount/2), converted to length by approxPointPerMeter.
                     Point3d consider = basepoint + ((Mod(count - first_index + Acount / 2, Acount) - Acount / 2) / approxPointPerMeter * tangentvector) + Summand[count] * new Vector3d(0,0,1);
-                    // The first point only seeds okay; each later point closes a segment, giving
+                    // The first point only seeds previous; each later point closes a segment, giving
                     // Acount-1 lines.
                     if (count >= 1)
                     {
-                        Summandlines[count - 1] = new Line(okay, consider);
+                        Summandlines[count - 1] = new Line(previous, consider);
                     }
-                    okay = consider;
+                    previous = consider;
                 }
                 
                 // update.

@@ -69,8 +69,8 @@ namespace TweenerPI
             if (delete_button)
             {
                 TweenerPlugIn.Tw.Hide(Tweener.Mode.NoneJustPlanar);
-                Tuple<bool, Tweener.Mode> newstuff = new Tuple<bool, Tweener.Mode>(false, Tweener.Mode.NoneJustPlanar);
-                doc.AddCustomUndoEvent("TweenerUndoApply", OnUndoApply, newstuff);
+                Tuple<bool, Tweener.Mode> undoTag = new Tuple<bool, Tweener.Mode>(false, Tweener.Mode.NoneJustPlanar);
+                doc.AddCustomUndoEvent("TweenerUndoApply", OnUndoApply, undoTag);
                 return Result.Success;
             }
             else if (expmesh.CurrentValue == false)
@@ -80,8 +80,8 @@ namespace TweenerPI
                     activetweenregion.Hide(Tweener.Mode.NoneJustPlanar);
                 else
                     TweenerPlugIn.Tw.Hide(Tweener.Mode.NoneJustPlanar);
-                Tuple<bool, Tweener.Mode> newstuff = new Tuple<bool, Tweener.Mode>(false, Tweener.Mode.NoneJustPlanar);
-                doc.AddCustomUndoEvent("TweenerUndoApply", OnUndoApply, newstuff);
+                Tuple<bool, Tweener.Mode> undoTag = new Tuple<bool, Tweener.Mode>(false, Tweener.Mode.NoneJustPlanar);
+                doc.AddCustomUndoEvent("TweenerUndoApply", OnUndoApply, undoTag);
             }
             else
             {
@@ -90,8 +90,8 @@ namespace TweenerPI
                     activetweenregion.Hide(Tweener.Mode.ReverseGradient);
                 else
                     TweenerPlugIn.Tw.Hide(Tweener.Mode.ReverseGradient);
-                Tuple<bool, Tweener.Mode> newstuff = new Tuple<bool, Tweener.Mode>(false, Tweener.Mode.ReverseGradient);
-                doc.AddCustomUndoEvent("TweenerUndoApply", OnUndoApply, newstuff);
+                Tuple<bool, Tweener.Mode> undoTag = new Tuple<bool, Tweener.Mode>(false, Tweener.Mode.ReverseGradient);
+                doc.AddCustomUndoEvent("TweenerUndoApply", OnUndoApply, undoTag);
             }
             atoms.Add(new Tweener.Atom(TweenerPlugIn.Tw.ABM2.Vertices.Count, GetType().Name));
             return Result.Success;
@@ -112,14 +112,14 @@ namespace TweenerPI
 
             // Item1 true means the stored step is a redo (hide again); false means undo (unhide);
             // each branch records the opposite step.
-            Tuple<bool, Tweener.Mode> exp_func = (Tuple<bool, Tweener.Mode>)e.Tag;
-            if (exp_func.Item1 == true)
+            Tuple<bool, Tweener.Mode> undoTag = (Tuple<bool, Tweener.Mode>)e.Tag;
+            if (undoTag.Item1 == true)
             {
-                TweenerPlugIn.Tw.Hide(exp_func.Item2);
+                TweenerPlugIn.Tw.Hide(undoTag.Item2);
                 // The hidden display needs a shaded pipeline to show.
                 e.Document.Views.ActiveView.ActiveViewport.DisplayMode.ShadedPipelineRequired = true;
                 RhinoApp.WriteLine("Tweener_Apply successfully redone.");
-                e.Document.AddCustomUndoEvent("TweenerUndoApply", OnUndoApply, new Tuple<bool, Tweener.Mode>(false, exp_func.Item2));
+                e.Document.AddCustomUndoEvent("TweenerUndoApply", OnUndoApply, new Tuple<bool, Tweener.Mode>(false, undoTag.Item2));
             }
             else
             {
@@ -127,7 +127,7 @@ namespace TweenerPI
                 {
                     RhinoApp.WriteLine("Tweener_Apply successfully undone.");
                     RhinoApp.WriteLine("To try it again with another color theme, call the Tweener_Apply again.");
-                    e.Document.AddCustomUndoEvent("TweenerUndoApply", OnUndoApply, new Tuple<bool, Tweener.Mode>(true, exp_func.Item2));
+                    e.Document.AddCustomUndoEvent("TweenerUndoApply", OnUndoApply, new Tuple<bool, Tweener.Mode>(true, undoTag.Item2));
                 }
                 else
                 {

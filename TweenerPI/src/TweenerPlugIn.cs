@@ -30,10 +30,10 @@ namespace TweenerPI
                 string? thisFileVersion = FileVersionInfo.GetVersionInfo(a.Location).FileVersion;
                 Rhino.RhinoApp.WriteLine("Welcome to Tweener " + thisFileVersion!.ToString());
                 Rhino.RhinoApp.WriteLine("C# runtime " + frameworkDesc);
-                Rhino.RhinoApp.WriteLine("Tweener location: " + a.Location.ToString());
+                Rhino.RhinoApp.WriteLine("Tweener location: " + a.Location);
 
                 // Read before it is overwritten below, so an update can be noticed on this load.
-                string? lastedUsedVersion = Settings.GetString("PlugInVersion", null);
+                string? lastUsedVersion = Settings.GetString("PlugInVersion", null);
 
                 Settings.SetString("PlugInVersion", thisFileVersion);
 
@@ -73,7 +73,7 @@ namespace TweenerPI
                             }
                         }
                         System.Version TweenerOnThisComputer = System.Version.Parse(Version);
-                        System.Version Lasttime = System.Version.Parse(lastedUsedVersion);
+                        System.Version Lasttime = System.Version.Parse(lastUsedVersion);
                         System.Version TweenerOnYak = System.Version.Parse(versiononyak);
                         // The update notice shows only if this version was also used last time, so
                         // the first load after an update shows the welcome text instead.
@@ -101,12 +101,12 @@ namespace TweenerPI
                 });
 
                 // First load ever: no earlier version to compare with.
-                if (string.IsNullOrEmpty(lastedUsedVersion) == true)
+                if (string.IsNullOrEmpty(lastUsedVersion) == true)
                 {
                     return LoadReturnCode.Success;
                 }
 
-                if (string.Compare(this.Version, lastedUsedVersion, StringComparison.OrdinalIgnoreCase) == 0)
+                if (string.Compare(this.Version, lastUsedVersion, StringComparison.OrdinalIgnoreCase) == 0)
                 {
                     return LoadReturnCode.Success;
                 }

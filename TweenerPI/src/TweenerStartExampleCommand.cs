@@ -65,7 +65,6 @@ namespace TweenerPI
             var cirid0 = doc.Objects.Add(Ci.ToNurbsCurve());
             var cirid1 = doc.Objects.Add(Cim.ToNurbsCurve());
 
-            var cir0_ = doc.Objects.Find(cirid0);
             var nc0 = doc.Objects.Find(nc0id);
 
             var rucurves = new Curve[]
@@ -75,13 +74,11 @@ namespace TweenerPI
             };
             var rucurvesg = new Guid[] { cirid0, cirid1 };
 
-            // Passed in the same constructor positions that Tweener_Start fills with quality,
-            // smoothness and number of curves.
-            var nrsubdivs = 2;
-            var nrques = 6;
-            var nrcurvesx = 14;
+            var quality = 2;
+            var smoothness = 6;
+            var nrCurves = 14;
 
-            TweenerPlugIn.Tw = new TweenRegion(nc0.Geometry as Curve, nc0id, rucurves, rucurvesg, doc, PlugIn, nrsubdivs, nrques, nrcurvesx);
+            TweenerPlugIn.Tw = new TweenRegion(nc0.Geometry as Curve, nc0id, rucurves, rucurvesg, doc, PlugIn, quality, smoothness, nrCurves);
             RhinoApp.WriteLine("The tweener example has sucessfully started.");
             RhinoApp.WriteLine("Now try to subdivide the curves with the Tweener_SetTexture command");
             RhinoApp.WriteLine(" - or to control your tween curves using the Tweener_AddControl command.");
