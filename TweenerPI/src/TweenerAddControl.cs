@@ -460,8 +460,8 @@ namespace TweenerPI
                     // Acount/2) - Acount/2 maps each index to a signed offset in [-Acount/2,
                     // Acount/2), converted to length by approxPointPerMeter.
                     Point3d consider = basepoint + ((Mod(count - first_index + Acount / 2, Acount) - Acount / 2) / approxPointPerMeter * tangentvector) + Summand[count] * new Vector3d(0,0,1);
-                    // The first point only seeds previous; each later point closes a segment, giving
-                    // Acount-1 lines.
+                    // The first point only seeds previous; each later point closes a segment,
+                    // giving Acount-1 lines.
                     if (count >= 1)
                     {
                         Summandlines[count - 1] = new Line(previous, consider);
